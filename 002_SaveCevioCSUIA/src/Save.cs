@@ -79,7 +79,7 @@ namespace SaveCevioCSUIA
                 count++;
                 edit = originWindow.FindFirst(ts,
                    new PropertyCondition(AutomationElement.ClassNameProperty, "Edit"));
-                if (count >= 5) { return -1; }//タイムアウト
+                if (edit == null && count >= 5) { return -1; }//タイムアウト
             }
             count = 0;
 

@@ -127,12 +127,11 @@ namespace SaveAIVoiceUIA
 			{
 				return -1;
 			}
-			// The window list is captured once here; each pass below re-reads only the names of
-			// these same elements.
-			AutomationElementCollection children = aiVW.FindFirst( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) ).FindAll( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) );
 			//保存実行
 			for ( ; ; )
 			{
+				// The window list is taken again each pass, so a closed save dialog drops out of it.
+				AutomationElementCollection children = aiVW.FindFirst( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) ).FindAll( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) );
 				bool flag = false;
 				foreach ( AutomationElement item2 in children )
 				{

@@ -210,7 +210,7 @@ namespace SaveGynoidTalkUIA
                         return (int)-2;
                     }
                 }
-                if (spMock >= 5)
+                if (elemTextEditSave == null && spMock >= 5)
                 {
                     return (int)-1;
                 }
@@ -253,9 +253,10 @@ namespace SaveGynoidTalkUIA
                     }
                 }
             }
-            AutomationElementCollection savingWindows = elemSave.FindAll(scope, condWindow);
             while (true)
             {
+                // Taken again each pass, so a closed 音声保存 window drops out of the list.
+                AutomationElementCollection savingWindows = elemSave.FindAll(scope, condWindow);
                 bool saveWindowExistFlag = false;
                 foreach (AutomationElement savingWindow in savingWindows)
                 {
