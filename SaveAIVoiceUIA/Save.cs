@@ -15,10 +15,10 @@ namespace SaveAIVoiceUIA
 		/// </summary>
 		IntPtr GetAIVoicehWnd( )
 		{//AIVoiceEditorのウィンドウハンドルを返す
-			int a = 2;
-			int r = 100;
+			int retryCount = 2;
+			int retryInterval = 100;
 			IntPtr hWnd = IntPtr.Zero;
-			for ( int i = 0; i < a; i++ )
+			for ( int i = 0; i < retryCount; i++ )
 			{
 				//メインウインドウタイトル付きのプロセスを列挙する
 				foreach ( Process p in Process.GetProcesses( ) )
@@ -36,9 +36,9 @@ namespace SaveAIVoiceUIA
 				{
 					break;
 				}
-				if ( i < a - 1 )
+				if ( i < retryCount - 1 )
 				{
-					Thread.Sleep( r );
+					Thread.Sleep( retryInterval );
 				}
 			}
 			return hWnd;
@@ -95,7 +95,7 @@ namespace SaveAIVoiceUIA
 			int frase = (int)input.frase;//登録_true
 			int txtposition = (int)input.txtposition;//後先
 			int count = 0;
-			bool flagTitle = false;
+			bool saveWindowSeen = false;
 			// Status codes: 0 done, -1 window or save menu not found, -2 confirm window, -3
 			// settings view still shown.
 			IntPtr hWnd = GetAIVoicehWnd( );
@@ -132,27 +132,27 @@ namespace SaveAIVoiceUIA
 			{
 				// The window list is taken again each pass, so a closed save dialog drops out of it.
 				AutomationElementCollection children = aiVW.FindFirst( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) ).FindAll( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.ClassNameProperty , "Window" ) );
-				bool flag = false;
+				bool saveWindowExistFlag = false;
 				foreach ( AutomationElement item2 in children )
 				{
 					if ( item2 != null )
 					{
 						if ( item2.Current.Name.Contains( "音声保存" ) )
 						{
-							flagTitle = true;
-							flag = true;
+							saveWindowSeen = true;
+							saveWindowExistFlag = true;
 						}
 					}
 				}
 				// Leaves only after the dialog was seen and then disappeared, so waiting before it
 				// opens does not count as done.
-				if ( flagTitle && !flag )
+				if ( saveWindowSeen && !saveWindowExistFlag )
 				{//音声保存ダイアログが閉じた
 					break;
 				}
 				// With 50 ms per pass, 40 passes is about 2 s without a save dialog. Returns -2 if
 				// a title bar named 確認 is found; otherwise it falls through to 0.
-				if ( !flagTitle && count >= 40 )
+				if ( !saveWindowSeen && count >= 40 )
 				{
 					AutomationElement alertWin = aiVW.FindFirst( TreeScope.Element | TreeScope.Descendants , new PropertyCondition( AutomationElement.AutomationIdProperty , "TitleBar" ) );
 					

@@ -22,13 +22,13 @@ namespace SaveCevioCSUIA
             // Scans processes twice, 5 ms apart. If several match, the last one enumerated wins.
             for (int i = 0; i < maxRetries; i++)
             {
-                foreach (Process processList in Process.GetProcesses())
+                foreach (Process process in Process.GetProcesses())
                 {
 
-                    if (processList.MainWindowHandle != IntPtr.Zero && processList.ProcessName.Equals("CeVIO Creative Studio"))
+                    if (process.MainWindowHandle != IntPtr.Zero && process.ProcessName.Equals("CeVIO Creative Studio"))
                     {
 
-                        cevioCsHandle = processList.MainWindowHandle;
+                        cevioCsHandle = process.MainWindowHandle;
                     }
                 }
 

@@ -117,9 +117,9 @@ namespace SaveGynoidTalkUIA
             int phraseIndex = (int)input.frase;
             int positionIndex = (int)input.txtposition;
             string path = (string)input.path;
-            int spMock = 0;
-            const int spLimit = 40;  // タイムアウトの設定．
-            bool buttonExist = false;
+            int pollCount = 0;
+            const int pollLimit = 40;  // タイムアウトの設定．
+            bool saveWindowSeen = false;
 
             IntPtr hWnd = GetGynoidTalkhWnd();
             if (hWnd == IntPtr.Zero)
@@ -200,7 +200,7 @@ namespace SaveGynoidTalkUIA
             while (elemTextEditSave == null)
             {
                 Thread.Sleep(100);
-                spMock++;
+                pollCount++;
                 elemTextEditSave = elemSave.FindFirst(scope, condEdit);
                 AutomationElement elemInfo = window.FindFirst(scope, new PropertyCondition(AutomationElement.AutomationIdProperty, "TitleBar"));
                 if(elemInfo != null)
@@ -210,13 +210,13 @@ namespace SaveGynoidTalkUIA
                         return (int)-2;
                     }
                 }
-                if (elemTextEditSave == null && spMock >= 5)
+                if (elemTextEditSave == null && pollCount >= 5)
                 {
                     return (int)-1;
                 }
             }
             // Reused as the pass counter for the final wait loop.
-            spMock = 0;
+            pollCount = 0;
             ValuePattern patternText = elemTextEditSave.GetCurrentPattern(ValuePattern.Pattern) as ValuePattern;
             // Runs only when the field does not already end in .wav. A failure to focus or send
             // the key is ignored.
@@ -264,21 +264,21 @@ namespace SaveGynoidTalkUIA
                     {
                         if (savingWindow.Current.Name.Contains("音声保存"))
                         {
-                            buttonExist = true;
+                            saveWindowSeen = true;
                             saveWindowExistFlag = true;
                         }
                     }
                 }
                 // Leave once a 音声保存 window has been seen and is now gone. Also leave after 40
                 // passes of 50 ms, about 2 s, if one was never seen.
-                if ((buttonExist && !saveWindowExistFlag) || (spMock >= spLimit && !buttonExist))
+                if ((saveWindowSeen && !saveWindowExistFlag) || (pollCount >= pollLimit && !saveWindowSeen))
                 {
                     break;
                 }
-                // The title bar is checked only when the counter is a multiple of spLimit. This
+                // The title bar is checked only when the counter is a multiple of pollLimit. This
                 // includes the first pass, where the counter is 0, so a 情報 message is noticed at
                 // once and then about every 2 s.
-                if (spMock%spLimit == 0)
+                if (pollCount%pollLimit == 0)
                 {
                     AutomationElement elemInfo = window.FindFirst(scope, new PropertyCondition(AutomationElement.AutomationIdProperty, "TitleBar"));
                     if (elemInfo != null)
@@ -289,7 +289,7 @@ namespace SaveGynoidTalkUIA
                         }
                     }
                 }
-                spMock++;
+                pollCount++;
                 Thread.Sleep(50);
             }
             // Also reached after the 2 s limit when the dialog was never seen, so 0 does not prove
