@@ -20,7 +20,7 @@ namespace InvokeVoicePeakSaveDialog
                 {
                     // When several "voicepeak" processes have a window, the last one enumerated
                     // wins. Processes without a main window are skipped.
-                    if (p.MainWindowHandle != System.IntPtr.Zero && p.ProcessName.Equals("voicepeak"))
+                    if (p.MainWindowHandle != IntPtr.Zero && p.ProcessName.Equals("voicepeak"))
                     {
                         voicePeak = p.MainWindowHandle;
                     }
@@ -36,7 +36,7 @@ namespace InvokeVoicePeakSaveDialog
             return voicePeak;
         }
 
-        public async System.Threading.Tasks.Task<Object> Execute(String savePoint)
+        public async Task<Object> Execute(String savePoint)
         {
             // VOICEPEAKのメインウィンドウを取得
             IntPtr voicePeak = GetVoicePeakhWnd();

@@ -23,7 +23,6 @@ namespace PlayVoicePeak
                     if (process.MainWindowHandle != IntPtr.Zero && process.ProcessName.Equals("voicepeak"))
                     {
                         voicepeakHwnd = process.MainWindowHandle;
-                        string title = process.ProcessName;
                     }
                 }
 
@@ -62,7 +61,7 @@ namespace PlayVoicePeak
                     // being found.
                     if (button.Current.HelpText != null && button.Current.HelpText.Equals("先頭に移動"))
                     {
-                        var invPattern = button.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern; ;
+                        var invPattern = button.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern;
                         invPattern.Invoke();
                         break;
                     }

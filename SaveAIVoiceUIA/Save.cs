@@ -28,7 +28,6 @@ namespace SaveAIVoiceUIA
 						if ( p.ProcessName.Equals( "AIVoiceEditor" ) )
 						{
 							hWnd =  p.MainWindowHandle;
-							string ProName = p.ProcessName;//プロセス名
 						}
 					}
 				}

@@ -52,10 +52,9 @@ namespace SaveCevioCSUIA
         {
 
             string path = (string)input.path;
-            string now = (string)input.now; ;
+            string now = (string)input.now;
             int attachDatetime = (int)input.attachDatetime;
 
-            String combinedText = path + now;
             IntPtr handle = GetCevioCShWnd();
 
             // -1 means the editor window was not found.
@@ -102,7 +101,7 @@ namespace SaveCevioCSUIA
 
             // When attachDatetime is not 1, the existing name is kept unchanged and only the
             // folder is prepended.
-            combinedText = path + original;
+            string combinedText = path + original;
 
             val.SetValue("");
             val.SetValue("Aoi-Chan Kawaii Yatta-");
@@ -138,7 +137,7 @@ namespace SaveCevioCSUIA
                 progressbar = window.FindFirst(ts,
                     new PropertyCondition(AutomationElement.ClassNameProperty, "ProgressBar"));
 
-                if (progressbar != null) { processstart = true; };
+                if (progressbar != null) { processstart = true; }
                 if (processstart && progressbar == null) { return 1; }//保存成功（成功時）
 
                 if (count >= 3 && (processstart == false)) { return 1; }//保存成功（残存でない場合）

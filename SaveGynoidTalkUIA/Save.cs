@@ -36,7 +36,6 @@ namespace SaveGynoidTalkUIA
                         if (proc.ProcessName.Equals("GynoidTalkEditor"))
                         {
                             hWnd = proc.MainWindowHandle;
-                            string title = proc.ProcessName;
                         }
                     }
                 }
@@ -76,7 +75,7 @@ namespace SaveGynoidTalkUIA
             // Removes line breaks, the characters Windows forbids in file names, and dots. The
             // text is then cut to 10 characters, so "Hello, world. Bye" becomes "Hello, wor".
             string phrase = pattern.Current.Value.Replace(Environment.NewLine, "").Replace("\\", "");
-            phrase = phrase.Replace("\\", "").Replace("/", "").Replace(":", "").Replace("*", "");
+            phrase = phrase.Replace("/", "").Replace(":", "").Replace("*", "");
             phrase = phrase.Replace("?", "").Replace("\"", "").Replace(">", "").Replace("<", "");
             phrase = phrase.Replace("|", "").Replace(".", "");
             if (phrase.Length > 10)
@@ -189,7 +188,7 @@ namespace SaveGynoidTalkUIA
             // Without the save button there is nothing to wait for, so the run ends here.
             if (pushButton(buttons, "音声保存") == false)
             {
-                return (int)-1;
+                return -1;
             }
             PropertyCondition condWindow = new PropertyCondition(AutomationElement.ClassNameProperty, "Window");
             PropertyCondition condEdit = new PropertyCondition(AutomationElement.ClassNameProperty, "Edit");
@@ -207,12 +206,12 @@ namespace SaveGynoidTalkUIA
                 {
                     if(elemInfo.Current.Name.Contains("音声保存"))
                     {
-                        return (int)-2;
+                        return -2;
                     }
                 }
                 if (elemTextEditSave == null && pollCount >= 5)
                 {
-                    return (int)-1;
+                    return -1;
                 }
             }
             // Reused as the pass counter for the final wait loop.
@@ -285,7 +284,7 @@ namespace SaveGynoidTalkUIA
                     {
                         if (elemInfo.Current.Name.Contains("情報"))
                         {
-                            return (int)-3;
+                            return -3;
                         }
                     }
                 }
